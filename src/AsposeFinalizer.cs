@@ -755,19 +755,19 @@ namespace obdaLor
         /// <summary>
         /// Create a temp folder to store temp doc files
         /// </summary>
-        /// <returns>Local path of temp file folder (path ends with a backslash)</returns>
+        /// <returns>Local path of temp file folder (path ends with a directory separator)</returns>
         private static string TempFolderPath
         {
             get
             {
                 // Create a safe local folder and return it path.
-                string path = Environment.GetEnvironmentVariable("temp")
-                    + @"\Carestream\RIS\Reporting\FinalizeReport";
+                string path = Path.Combine(Path.GetTempPath(),
+                    "Carestream", "RIS", "Reporting", "FinalizeReport");
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
                 // Callers append file names straight after the returned path, so it must end with
-                // a backslash.
-                return path + "\\";
+                // a directory separator.
+                return path + Path.DirectorySeparatorChar;
             }
         }
 
