@@ -133,9 +133,9 @@ namespace Aspose.Words
             Insert(new BookmarkEnd(document, bookmarkName));
         }
 
-        public Shape InsertImage(byte[] imageBytes)
+        public void InsertImage(byte[] imageBytes)
         {
-            return Insert(new Shape(document) { ImageBytes = imageBytes });
+            Insert(new Shape(document) { ImageBytes = imageBytes });
         }
 
         /// <summary>
@@ -177,10 +177,9 @@ namespace Aspose.Words
             table = null;
         }
 
-        private T Insert<T>(T node) where T : Node
+        private void Insert(Node node)
         {
             CurrentParagraph.InsertBefore(node, cursorNode);
-            return node;
         }
     }
 }
