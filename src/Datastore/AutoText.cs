@@ -50,21 +50,6 @@ namespace Velneto.RISr2.Datastore
                 get { return (decimal)this["AUTO_TEXT_KEY"]; }
                 set { this["AUTO_TEXT_KEY"] = value; }
             }
-
-            public string NAME
-            {
-                get { return (string)this["NAME"]; }
-                set { this["NAME"] = value; }
-            }
-
-            /// <summary>
-            /// The key of the auto text's type.
-            /// </summary>
-            public decimal AUTO_TEXT_TYPE_KEY
-            {
-                get { return (decimal)this["AUTO_TEXT_TYPE_KEY"]; }
-                set { this["AUTO_TEXT_TYPE_KEY"] = value; }
-            }
         }
 
         public class AUTO_TEXT_TYPEDataTable : TypedTable<AUTO_TEXT_TYPERow>
@@ -84,12 +69,6 @@ namespace Velneto.RISr2.Datastore
         {
             internal AUTO_TEXT_TYPERow(DataRowBuilder builder) : base(builder)
             {
-            }
-
-            public decimal AUTO_TEXT_TYPE_KEY
-            {
-                get { return (decimal)this["AUTO_TEXT_TYPE_KEY"]; }
-                set { this["AUTO_TEXT_TYPE_KEY"] = value; }
             }
         }
     }

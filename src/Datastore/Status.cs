@@ -38,12 +38,6 @@ namespace Velneto.RISr2.Datastore
             {
             }
 
-            public decimal STATUS_KEY
-            {
-                get { return (decimal)this["STATUS_KEY"]; }
-                set { this["STATUS_KEY"] = value; }
-            }
-
             public string NAME
             {
                 get { return (string)this["NAME"]; }
