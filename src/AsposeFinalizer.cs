@@ -411,9 +411,9 @@ namespace obdaLor
                 currFieldAddendumApproved.Approved = true;
                 Bookmark bmAddendumApproved = wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendumApproved).Id.ToString()];
                 Bookmark bmAddendum = wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendum).Id.ToString()];
-                Bookmark bmSignature = wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendumSignature).Id.ToString()];
+                Bookmark bmSignature = currFieldAddendumSignature == null ? null : wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendumSignature).Id.ToString()];
 
-                if (bmAddendum != null && bmAddendumApproved != null && bmSignature != null)
+                if (bmAddendum != null && bmAddendumApproved != null && (bmSignature != null || currFieldAddendumSignature == null))
                 {
                     // The inline path runs only while no "AddendumApprovedContentBookmark" exists,
                     // and only when the order is "LatestLast" or the approved area already has
@@ -424,11 +424,12 @@ namespace obdaLor
                         wDocument.Range.Bookmarks["AddendumApprovedContentBookmark"] == null) ||
                         (!IsAddendumFirst(bmAddendumApproved) && wDocument.Range.Bookmarks["AddendumApprovedContentBookmark"] == null))
                     {
-                        if (!IsAddendumFirst(bmAddendumApproved))
+                        if (!IsAddendumFirst(bmAddendumApproved) && !string.IsNullOrWhiteSpace(bmAddendum.Text))
                         {
                             // A carriage return separates the new addendum from earlier approved
-                            // text, but only when the area already has content. The first addendum
-                            // therefore starts without a blank line.
+                            // text, but only when the area already has content and there is an
+                            // addendum to move. The first addendum therefore starts without a
+                            // blank line.
                             AppendTextToBookmark("\r", bmAddendumApproved, wDocument);
                         }
 
@@ -466,6 +467,7 @@ namespace obdaLor
                         Bookmark bmAddendumApprovedTitle = null;
                         Bookmark bmAddendumApprovedContent = null;
                         bool fromScratch = wDocument.Range.Bookmarks["AddendumApprovedContentBookmark"] == null;
+                        bool addendumMoved = false;
 
                         if (!fromScratch)
                         {
@@ -545,12 +547,13 @@ namespace obdaLor
                             }
 
                             bmAddendum.Text = " ";
+                            addendumMoved = true;
                         }
 
-                        // This runs only when approved content existed before, and only after the
-                        // new addendum and signature were appended. Moving it earlier would
-                        // reverse the order.
-                        if (!fromScratch)
+                        // This runs only when approved content existed before and was cleared for a
+                        // new addendum, and only after the new addendum and signature were
+                        // appended. Moving it earlier would reverse the order.
+                        if (!fromScratch && addendumMoved)
                         {
                             AppendDocumentToBookmark(approvedAddendumDoc, bmAddendumApprovedContent, wDocument);
                         }

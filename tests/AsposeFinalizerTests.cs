@@ -105,6 +105,13 @@ namespace obdaLor.Tests
             Assert.True(approved.IndexOf("Earlier") >= 0 && approved.IndexOf("Earlier") < approved.IndexOf("Late note") && approved.IndexOf("Late note") < approved.IndexOf("Dr. Who"), approved);
             Assert.Equal(" ", document.Range.Bookmarks["START6"].Text);
             Assert.Equal(" ", document.Range.Bookmarks["START7"].Text);
+
+            Document unsigned = Docs.Load(Docs.Area(5, "Earlier") + Docs.Area(6, "Unsigned note"));
+            new AsposeFinalizer(Container()).Finalization(unsigned, Map(Field<InternalField>(5, "Addendum-Approved"), Field<InternalField>(6, "Addendum")));
+            string unsignedApproved = unsigned.Range.Bookmarks["START5"].Text;
+            Assert.Contains("Unsigned note", unsignedApproved);
+            new AsposeFinalizer(Container()).Finalization(unsigned, Map(Field<InternalField>(5, "Addendum-Approved"), Field<InternalField>(6, "Addendum")));
+            Assert.Equal(unsignedApproved, unsigned.Range.Bookmarks["START5"].Text);
         }
 
         [Fact]
@@ -133,6 +140,9 @@ namespace obdaLor.Tests
             finalizer.Finalization(document, map);
             approved = document.Range.Bookmarks["START5"].Text;
             Assert.True(approved.IndexOf("Addendum approved:") >= 0 && approved.IndexOf("Addendum approved:") < approved.IndexOf("Second addendum") && approved.IndexOf("Second addendum") < approved.IndexOf("First addendum"), approved);
+
+            finalizer.Finalization(document, map);
+            Assert.Equal(approved, document.Range.Bookmarks["START5"].Text);
         }
 
         [Fact]

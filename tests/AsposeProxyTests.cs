@@ -146,6 +146,10 @@ namespace obdaLor.Tests
             new AsposeProxy().InsertDocumentAtBookmark("B", source, destination);
 
             Assert.Equal(new[] { "Before one", "two after" }, destination.GetChildNodes(NodeType.Paragraph, true).Select(paragraph => Docs.Text((CompositeNode)paragraph)));
+
+            Document single = Docs.Load("<Paragraph><Run>Before </Run><BookmarkStart name=\"B\"/><BookmarkEnd name=\"B\"/><Run>after</Run></Paragraph>");
+            new AsposeProxy().InsertDocumentAtBookmark("B", Docs.Load("<Paragraph><Run>one</Run></Paragraph>"), single);
+            Assert.Equal("Before oneafter", Docs.Text(single));
         }
     }
 }
