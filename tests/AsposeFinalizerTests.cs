@@ -107,10 +107,12 @@ namespace obdaLor.Tests
             Assert.Equal(" ", document.Range.Bookmarks["START7"].Text);
 
             Document unsigned = Docs.Load(Docs.Area(5, "Earlier") + Docs.Area(6, "Unsigned note"));
-            new AsposeFinalizer(Container()).Finalization(unsigned, Map(Field<InternalField>(5, "Addendum-Approved"), Field<InternalField>(6, "Addendum")));
+            DocumentMap unsignedMap = Map(Field<InternalField>(5, "Addendum-Approved"), Field<InternalField>(6, "Addendum"));
+            AsposeFinalizer finalizer = new AsposeFinalizer(Container());
+            finalizer.Finalization(unsigned, unsignedMap);
             string unsignedApproved = unsigned.Range.Bookmarks["START5"].Text;
             Assert.Contains("Unsigned note", unsignedApproved);
-            new AsposeFinalizer(Container()).Finalization(unsigned, Map(Field<InternalField>(5, "Addendum-Approved"), Field<InternalField>(6, "Addendum")));
+            finalizer.Finalization(unsigned, unsignedMap);
             Assert.Equal(unsignedApproved, unsigned.Range.Bookmarks["START5"].Text);
         }
 
