@@ -69,7 +69,7 @@ namespace obdaLor
         {
             // This assumes the report row exists and holds a serialized map. FinalizeReport calls
             // it only after checking REPORT is not empty.
-            mDocumentMap = DocumentMap.Deserialize(mDSC.reportDetail.REPORT[0].MAP.ToString());
+            mDocumentMap = DocumentMap.Deserialize(mDSC.reportDetail.REPORT[0].MAP);
         }
 
         public static bool useLogger = false;
@@ -409,9 +409,9 @@ namespace obdaLor
             if (currFieldAddendum != null && currFieldAddendumApproved != null)
             {
                 currFieldAddendumApproved.Approved = true;
-                Bookmark bmAddendumApproved = wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendumApproved).Id.ToString()];
-                Bookmark bmAddendum = wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendum).Id.ToString()];
-                Bookmark bmSignature = currFieldAddendumSignature == null ? null : wDocument.Range.Bookmarks["START" + ((Field)currFieldAddendumSignature).Id.ToString()];
+                Bookmark bmAddendumApproved = wDocument.Range.Bookmarks["START" + currFieldAddendumApproved.Id.ToString()];
+                Bookmark bmAddendum = wDocument.Range.Bookmarks["START" + currFieldAddendum.Id.ToString()];
+                Bookmark bmSignature = currFieldAddendumSignature == null ? null : wDocument.Range.Bookmarks["START" + currFieldAddendumSignature.Id.ToString()];
 
                 if (bmAddendum != null && bmAddendumApproved != null && (bmSignature != null || currFieldAddendumSignature == null))
                 {
@@ -493,7 +493,7 @@ namespace obdaLor
                                 // that later inserts can replace.
                                 DocumentBuilder builder = new DocumentBuilder(wDocument);
                                 
-                                builder.MoveToBookmark("START" + ((Field)currFieldAddendumApproved).Id);
+                                builder.MoveToBookmark("START" + currFieldAddendumApproved.Id);
 
                                 builder.StartBookmark("AddendumApprovedTitleBookmark");
                                 builder.Write(" ");

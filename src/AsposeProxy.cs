@@ -365,7 +365,7 @@ namespace obdaLor
                     // The last source paragraph, unless it was the first one and already merged
                     // above, is merged into the start of the paragraph after the bookmark, so the
                     // text after the bookmark continues on the same line.
-                    if (!isHandled && srcNode.NodeType == Aspose.Words.NodeType.Paragraph && ((Object)srcNode) == ((Object)srcDoc.LastSection.Body.LastChild))
+                    if (!isHandled && srcNode.NodeType == Aspose.Words.NodeType.Paragraph && srcNode == srcDoc.LastSection.Body.LastChild)
                     {
                         Aspose.Words.Node insertAfterNode = null;
 
