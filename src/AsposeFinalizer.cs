@@ -1074,7 +1074,6 @@ namespace obdaLor
             #region log
             LogInfo(string.Format("Thread ID:{0}. WriteFieldTextToReportText entered", Thread.CurrentThread.ManagedThreadId.ToString()));
             #endregion log
-            bool isRTF = aRTFFormat;
             Bookmark bookmark = wDocument.Range.Bookmarks["START" + wField.Id.ToString()];
             Document bookmarkDoc = null;
             if (bookmark != null)
@@ -1092,7 +1091,7 @@ namespace obdaLor
                 // differs. For example, "a\rb" compares as "a\r\nb".
                 if (bookmark.Text.Replace("\r", "\r\n").Replace("\v", "\r\n") != wField.DisplayText)
                 {
-                    if (isRTF)
+                    if (aRTFFormat)
                     {
                         // In RTF mode the stored value is the whole extracted area as RTF, not the
                         // plain text that was compared above.

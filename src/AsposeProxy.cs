@@ -90,11 +90,8 @@ namespace obdaLor
         /// <param name="btDoc">Binary data.</param>
         public void Open(byte[] btDoc)
         {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                // The document is read from a stream over the given bytes.
-                Open(new MemoryStream(btDoc));
-            }
+            // The document is read from a stream over the given bytes.
+            Open(new MemoryStream(btDoc));
         }
         /// <summary>
         /// Open document. 
