@@ -834,8 +834,8 @@ namespace obdaLor
                 //
                 // Create a document and move the text to the destination bookmark
                 //
-                Document apendTextDoc = new Document();
-                DocumentBuilder appendTextBuilder = new DocumentBuilder(apendTextDoc);
+                Document appendTextDoc = new Document();
+                DocumentBuilder appendTextBuilder = new DocumentBuilder(appendTextDoc);
                 appendTextBuilder.MoveToDocumentStart();
                 appendTextBuilder.Write(text);
 
@@ -856,7 +856,7 @@ namespace obdaLor
                     //
                     // Insert the text document into the end of the bookmark document
                     //
-                    bookmarkDoc.AppendDocument(apendTextDoc, ImportFormatMode.KeepSourceFormatting);
+                    bookmarkDoc.AppendDocument(appendTextDoc, ImportFormatMode.KeepSourceFormatting);
 
                     //
                     // Save the modified bookmark doc as the temp doc
